@@ -193,7 +193,7 @@ namespace MellaNor
             else
                 index = 0;
 
-            if (ds.Tables[0].Rows.Count > 0 && index < selected_result_counter)
+            if (ds.Tables[0].Rows.Count >= selected_result_counter)
             {
 
                 for (int j = 0; j < ds.Tables[0].Rows.Count; j++)
@@ -212,10 +212,12 @@ namespace MellaNor
                             index++;
                             j++;// increment counters
                         }
+                        else
+                            j++;
                     }
                 }
             }
-            else
+            else if (ds.Tables[0].Rows.Count == 0)
             {
                 w = new Dictionary<string, string>[]{new Dictionary<string, string>()};
                 for (int i = 0; i < IDEA_SORT_BY.Length; i++)
@@ -327,7 +329,7 @@ namespace MellaNor
                 for (int j = 0; j < ds.Tables[0].Rows.Count; j++)
                 { //Start Reading from Top
                     includetargets = false;
-                    string featureString = ds.Tables[0].Rows[j]["idea_excluded_features"].ToString().Trim();
+                    string featureString = ds.Tables[0].Rows[j]["tip_excluded_features"].ToString().Trim();
                     if (featureString.Length > 0)
                         includetargets = _featureString.Contains(featureString);
                     if (!includetargets)
@@ -342,7 +344,7 @@ namespace MellaNor
             else
                 counter = 0;
 
-            if (ds.Tables[0].Rows.Count > 0 && counter < selected_result_counter)
+            if (ds.Tables[0].Rows.Count >= selected_result_counter)
             {
                 int j = 0;
                 while (counter < selected_result_counter && j < ds.Tables[0].Rows.Count)
@@ -366,7 +368,7 @@ namespace MellaNor
                 }
             }
 
-            else
+            else if (ds.Tables[0].Rows.Count == 0)
             {
                 w = new Dictionary<string, string>[]{new Dictionary<string, string>()};
                 for (int i = 0; i < MONTHLYTIPS_FIELDS.Length; i++)
@@ -560,12 +562,13 @@ namespace MellaNor
             bool includetargets = false;
             bool sub = false;
             int k = 0;
-            string[] workingString1 = s.Split(',');
+            string[] workingString1 = paramExclusionFeatures.Split(',');
             while (k < workingString1.Length && sub == false)
             {
                 if (paramFeatureString[1].IndexOf(workingString1[k].Trim()) > 0)
                 {
                     includetargets = true;
+                    sub = true;
                 }
                 else
                 {
