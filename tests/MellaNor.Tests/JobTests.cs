@@ -1,5 +1,8 @@
 using System;
 using System.Configuration;
+using System.Data;
+using System.Data.SqlClient;
+using System.Diagnostics;
 using System.ServiceModel;
 using netDumbster.smtp;
 using Xunit;
@@ -235,6 +238,27 @@ namespace MellaNor.Tests
     /// <summary>The public jobs that nothing in the service calls.</summary>
     public class ConnectionAndEmailTests
     {
+        [Fact]
+        public void GetConnection_AnswersAnOpenConnection()
+        {
+            // SqlClient's pool answers a failed open's fault again for a while, and hands out connections it keeps:
+            // cleared before and after, the failure test's run leaves this one unaffected and the other way round.
+            SqlConnection.ClearAllPools();
+            string line;
+            Process sqlServer = StartProgram("SqlServer.exe", out line);
+            try
+            {
+                using (SqlConnection connection = ConnectionManager.GetConnection())
+                    Assert.Equal(ConnectionState.Open, connection.State);
+            }
+            finally
+            {
+                SqlConnection.ClearAllPools();
+                sqlServer.Kill();
+                sqlServer.WaitForExit();
+            }
+        }
+
         [Fact]
         public void GetConnection_ThrowsTheGenericFaultWhenNoServerAnswers()
         {

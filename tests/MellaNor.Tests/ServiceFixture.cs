@@ -25,12 +25,20 @@ namespace MellaNor.Tests
 
         public ServiceFixture()
         {
-            string exe = Path.Combine(Path.GetDirectoryName(new Uri(typeof(ServiceFixture).Assembly.CodeBase).LocalPath), "MellaNor.exe");
-            process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-            string line = process.StandardOutput.ReadLine();
-            if (line == null)
-                throw new InvalidOperationException("MellaNor did not start: " + process.StandardError.ReadToEnd());
+            string line;
+            process = StartProgram("MellaNor.exe", out line);
             BaseAddress = line.Substring(line.IndexOf("http"));
+        }
+
+        /// <summary>Starts a program built beside the tests with mono, as the README does, and gives the first line it prints.</summary>
+        public static Process StartProgram(string exeName, out string line)
+        {
+            string exe = Path.Combine(Path.GetDirectoryName(new Uri(typeof(ServiceFixture).Assembly.CodeBase).LocalPath), exeName);
+            Process process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            line = process.StandardOutput.ReadLine();
+            if (line == null)
+                throw new InvalidOperationException(exeName + " did not start: " + process.StandardError.ReadToEnd());
+            return process;
         }
 
         public string BaseAddress { get; private set; }
