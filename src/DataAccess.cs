@@ -488,7 +488,7 @@ namespace MellaNor
                         String[] workingString1 = _RcExcludedFeatures.Split(',');
                         while (k < workingString1.Length && includetargets == false)
                         {
-                            if (_featureString.IndexOf(workingString1[k].Trim()) > 0)
+                            if (_featureString.IndexOf(workingString1[k].Trim()) >= 0)
                             {
                                 includetargets = true;
                             }
@@ -509,6 +509,7 @@ namespace MellaNor
                     }
 
                 }
+                Array.Resize(ref w, counter); // no empty places for the excluded rows
             }
             else
             {
@@ -565,7 +566,7 @@ namespace MellaNor
             string[] workingString1 = paramExclusionFeatures.Split(',');
             while (k < workingString1.Length && sub == false)
             {
-                if (paramFeatureString[1].IndexOf(workingString1[k].Trim()) > 0)
+                if (paramFeatureString[1].IndexOf(workingString1[k].Trim()) >= 0)
                 {
                     includetargets = true;
                     sub = true;
@@ -780,14 +781,8 @@ namespace MellaNor
                     {
                         initialLoginDetails.Add("userName", null);
                     }
-                    if (drInitialLoginDetails.Table.Columns.Contains("password") && drInitialLoginDetails["password"].ToString() != "")
-                    {
-                        initialLoginDetails.Add("password", drInitialLoginDetails["password"].ToString());
-                    }
-                    else
-                    {
-                        initialLoginDetails.Add("password", null);
-                    }
+                    // The stored password is not sent back.
+                    initialLoginDetails.Add("password", null);
                     if (drInitialLoginDetails.Table.Columns.Contains("sponsor") && drInitialLoginDetails["sponsor"] != DBNull.Value)
                         strInitialPromoCode = drInitialLoginDetails["sponsor"].ToString();
                     else
@@ -1190,14 +1185,8 @@ namespace MellaNor
                     {
                         initialSetup.Add("userName", null);
                     }
-                    if (drInitialsetup.Table.Columns.Contains("password") && drInitialsetup["password"].ToString() != "")
-                    {
-                        initialSetup.Add("password", drInitialsetup["password"].ToString());
-                    }
-                    else
-                    {
-                        initialSetup.Add("password", null);
-                    }
+                    // The stored password is not sent back.
+                    initialSetup.Add("password", null);
                     if (drInitialsetup.Table.Columns.Contains("sponsor") && drInitialsetup["sponsor"].ToString() != "")
                     {
                         initialSetup.Add("promoCode", drInitialsetup["sponsor"].ToString());
@@ -1350,7 +1339,7 @@ namespace MellaNor
             {
                 foreach (DataRow drAppReopenDetails in dtAppReopenDetails.Rows)
                 {
-                    user = new User(Convert.ToInt32(drAppReopenDetails["user_id"].ToString()),drAppReopenDetails["user_name"].ToString(),drAppReopenDetails["password"].ToString(),
+                    user = new User(Convert.ToInt32(drAppReopenDetails["user_id"].ToString()),drAppReopenDetails["user_name"].ToString(),null,
                                 drAppReopenDetails["sponsor"].ToString(), drAppReopenDetails["welcome_image"].ToString(), drAppReopenDetails["welcome_image_chg_time"].ToString(),
                                 drAppReopenDetails["iname_line"].ToString(), drAppReopenDetails["icompany_name"].ToString(), drAppReopenDetails["iemail_address"].ToString(),
                                 drAppReopenDetails["iphone_number"].ToString(), drAppReopenDetails["itagline"].ToString(), drAppReopenDetails["ilogo_pic"].ToString(),
@@ -1412,14 +1401,8 @@ namespace MellaNor
                     {
                         appReopenDetails.Add("userName", null);
                     }
-                    if (drAppReopenDetails["password"].ToString() != "")
-                    {
-                        appReopenDetails.Add("password", drAppReopenDetails["password"].ToString());
-                    }
-                    else
-                    {
-                        appReopenDetails.Add("password", null);
-                    }
+                    // The stored password is not sent back.
+                    appReopenDetails.Add("password", null);
                     if (drAppReopenDetails["sponsor"] != DBNull.Value)
                     {
                         appReopenDetails.Add("promoCode", drAppReopenDetails["sponsor"].ToString());
@@ -1677,7 +1660,7 @@ namespace MellaNor
                     }
                     else
                     {
-                        CountryState.Add("country", null);
+                        CountryState.Add(Convert.ToString("country") + i, null);
                     }
                     if (dtCountryStaterow["state_or_province_name"] != null && dtCountryStaterow["state_or_province_name"].ToString() != "")
                     {
@@ -1685,7 +1668,7 @@ namespace MellaNor
                     }
                     else
                     {
-                        CountryState.Add("stateOrProvinceName", null);
+                        CountryState.Add(Convert.ToString("stateOrProvinceName") + i, null);
                     }
                     if (dtCountryStaterow["state_province_code"] != null && dtCountryStaterow["state_province_code"].ToString() != "")
                     {
@@ -1693,7 +1676,7 @@ namespace MellaNor
                     }
                     else
                     {
-                        CountryState.Add("stateProvinceCode", null);
+                        CountryState.Add(Convert.ToString("stateProvinceCode") + i, null);
                     }
                     if (dtCountryStaterow["country_state_code"] != null && dtCountryStaterow["country_state_code"].ToString() != "")
                     {
@@ -1701,7 +1684,7 @@ namespace MellaNor
                     }
                     else
                     {
-                        CountryState.Add("countryStateCode", null);
+                        CountryState.Add(Convert.ToString("countryStateCode") + i, null);
                     }
                     if (dtCountryStaterow["country_name"] != null && dtCountryStaterow["country_name"].ToString() != "")
                     {
@@ -1709,7 +1692,7 @@ namespace MellaNor
                     }
                     else
                     {
-                        CountryState.Add("countryName", null);
+                        CountryState.Add(Convert.ToString("countryName") + i, null);
                     }
                     i++;
                 }

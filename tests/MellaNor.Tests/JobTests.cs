@@ -88,6 +88,7 @@ namespace MellaNor.Tests
             var json = Json(service.Post("getApp_Initial_Login/json", "{\"userName\":\"ann\",\"password\":\"pw\",\"appMoAlertHour\":20}", JsonType));
             Assert.Equal("success", json["initialLogin"]);
             Assert.Equal("ACME", json["promoCode"]);
+            Assert.Null(json["password"]);
             Assert.Equal("active", json["sponsorStatus"]);
             Assert.Equal(20, Convert.ToInt32(Db.Run("SELECT app_mo_alert_hour FROM users WHERE user_name = @p0", "ann")));
         }
@@ -115,6 +116,7 @@ namespace MellaNor.Tests
             Assert.Equal("success", json["initialSetup"]);
             Assert.Equal("cat", json["userName"]);
             Assert.Equal("ACME Inc", json["iCompanyName"]);
+            Assert.Null(json["password"]);
         }
 
         [Fact]
@@ -127,12 +129,14 @@ namespace MellaNor.Tests
             Assert.Equal("success", user["AppLogin"]);
             Assert.Equal("current", user["DbStatus"]);
             Assert.Equal("ACME Inc", user["ICompanyName"]);
+            Assert.Null(user["Password"]);
 
             var json = Json(service.Post("getApp_Reopen/json", "{\"UserId\":" + id + ",\"UserName\":\"ann\",\"Password\":\"pw\",\"promoCode\":\"ACME\",\"WelcomeImageChangeTime\":\"w1\",\"SponChangeTime\":\"s0\",\"ILogoPicChangeTime\":\"l1\"}", JsonType));
             Assert.Equal("success", json["appLogin"]);
             Assert.Equal("update", json["sponsorDataAction"]);
             Assert.Equal("none", json["welcomeImage"]);
             Assert.Equal("ACME.png", json["welcomeImageUrl"]);
+            Assert.Null(json["password"]);
         }
 
         [Fact]
@@ -148,11 +152,15 @@ namespace MellaNor.Tests
         [Fact]
         public void CountriesAndStates()
         {
-            Db.Run("INSERT INTO countries_states VALUES (@p0, 'US', 'United States', 'CA', 'California'), (@p1, 'US', 'United States', 'OR', 'Oregon')", "US-CA", "US-OR");
+            Db.Run("INSERT INTO countries_states VALUES (@p0, 'US', 'United States', 'CA', 'California'), (@p1, 'US', 'United States', 'OR', 'Oregon')," +
+                   "('ZZ-1', 'ZZ', 'Elsewhere', '', ''), ('ZZ-2', 'ZZ', 'Elsewhere', '', '')", "US-CA", "US-OR");
             var data = Data(service.Get("getApp_PES_GetCountryStates"));
             Assert.Equal("California", data["stateOrProvinceName1"]);
             Assert.Equal("US-OR", data["countryStateCode2"]);
             Assert.Equal("United States", data["countryName2"]);
+            // Empty fields keep their row's number, so two rows of them do not clash.
+            Assert.Null(data["stateOrProvinceName3"]);
+            Assert.Null(data["stateOrProvinceName4"]);
         }
 
         [Fact]

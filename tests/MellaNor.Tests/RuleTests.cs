@@ -43,6 +43,10 @@ namespace MellaNor.Tests
             Assert.Equal(new[] { "I2", "I3" }, Codes(Json(service.Post("getIdeas", JobTests.Advice)), "idea_code"));
             Assert.Equal(new[] { "T2" }, Codes(Json(service.Post("getTips", JobTests.Advice)), "tip_code"));
             Assert.Equal(new[] { "R2" }, Codes(Json(service.Post("getRoutineTask", JobTests.Advice + "/user_id=7/home_number=2")), "task_code"));
+            // An excluded feature at the very start of the feature string.
+            string poolFirst = JobTests.Advice.Replace("'AC','POOL'", "POOL,AC");
+            Assert.Equal(new[] { "I2", "I3" }, Codes(Json(service.Post("getIdeas", poolFirst)), "idea_code"));
+            Assert.Equal(new[] { "R2" }, Codes(Json(service.Post("getRoutineTask", poolFirst + "/user_id=7/home_number=2")), "task_code"));
         }
 
         [Fact]
