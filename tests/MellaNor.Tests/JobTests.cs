@@ -3,8 +3,8 @@ using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 using System.Diagnostics;
+using System.Net.Mail;
 using System.ServiceModel;
-using netDumbster.smtp;
 using Xunit;
 using static MellaNor.Tests.ServiceFixture;
 
@@ -278,17 +278,18 @@ namespace MellaNor.Tests
         public void SendEmail_DeliversOneMessageToTheThreeRecipients()
         {
             // mail.mailhost.example points at this machine through /etc/hosts (.ci/run, README).
-            using (SimpleSmtpServer smtp = SimpleSmtpServer.Start(25))
+            using (TlsSmtpReceiver smtp = new TlsSmtpReceiver())
             {
                 JalteNoEmail.SendEmail("Weekly report", "All homes checked.");
-                Assert.Equal(1, smtp.ReceivedEmailCount);
-                var mail = smtp.ReceivedEmail[0];
-                Assert.Equal("Weekly report", mail.Subject);
-                Assert.Equal("All homes checked.", mail.MessageParts[0].BodyData);
-                Assert.Equal("sender@mailhost.example", mail.FromAddress.ToString());
-                Assert.Equal(new[] { "recipient1@mailhost.example", "recipient2@mailhost.example", "recipient3@mailhost.example" },
-                             Array.ConvertAll(mail.ToAddresses, a => a.ToString()));
+                smtp.WaitForQuit();
+                Assert.Equal(ConfigurationManager.AppSettings["smtpPassword"], smtp.Password);
+                Assert.Contains("Subject: Weekly report", smtp.Data);
+                Assert.Contains("From: sender@mailhost.example", smtp.Data);
+                Assert.Equal("All homes checked.", smtp.Data[smtp.Data.Count - 1]);
+                Assert.Equal(new[] { "recipient1@mailhost.example", "recipient2@mailhost.example", "recipient3@mailhost.example" }, smtp.Recipients);
             }
+            // With no mail host listening, the caller learns that nothing went out.
+            Assert.Throws<SmtpException>(() => JalteNoEmail.SendEmail("Weekly report", "All homes checked."));
         }
     }
 }
