@@ -73,7 +73,7 @@ namespace MellaNor
                 }
             }
 
-            return WriteJson(new a<Dictionary<string, string>>(Featurestring));
+            return WriteJson(new DataWrapper<Dictionary<string, string>>(Featurestring));
         }
 
         public static Stream getFeedBack(String feedback)
@@ -96,7 +96,7 @@ namespace MellaNor
             string ServicesName = "getFeedBack";
             string DataRequest = DataRequested;
             string DataReceived = String.Empty;
-            using (StreamReader responseStream = new StreamReader(WriteJson(new b<String>(DatRecv)), Encoding.Default))
+            using (StreamReader responseStream = new StreamReader(WriteJson(new ResultWrapper<String>(DatRecv)), Encoding.Default))
             {
                 String responseString = responseStream.ReadToEnd();
                 DataReceived = responseString;
@@ -114,7 +114,7 @@ namespace MellaNor
             objSQLParam[4] = new SqlParameter("@DataRecived", SqlDbType.VarChar);
             objSQLParam[4].Value = DataReceived;
             SqlHelper.ExecuteNonQuery(Convert.ToString(ConfigurationManager.ConnectionStrings["ConnectionString"]), CommandType.StoredProcedure, "sp_WebserviceList", objSQLParam);
-            return WriteJson(new b<String>(DatRecv));
+            return WriteJson(new ResultWrapper<String>(DatRecv));
         }
 
         public static Stream getIdeas(System.IO.Stream stream)
@@ -241,7 +241,7 @@ namespace MellaNor
 
             String responseString = string.Empty;
             String DataReceived = string.Empty;
-            using (StreamReader responseStream = new StreamReader(WriteJson(new a<Dictionary<string, string>[]>(w)), Encoding.Default))
+            using (StreamReader responseStream = new StreamReader(WriteJson(new DataWrapper<Dictionary<string, string>[]>(w)), Encoding.Default))
             {
                 responseString = responseStream.ReadToEnd();
 
@@ -260,7 +260,7 @@ namespace MellaNor
             objSQLParam[4] = new SqlParameter("@DataRecived", SqlDbType.VarChar);
             objSQLParam[4].Value = DataReceived;
             SqlHelper.ExecuteNonQuery(Convert.ToString(ConfigurationManager.ConnectionStrings["ConnectionString"]), CommandType.StoredProcedure, "sp_WebserviceList", objSQLParam);
-            return WriteJson(new c<string, Dictionary<string, string>[]>(end_of_results, w)); 
+            return WriteJson(new EndOfResultsWrapper<string, Dictionary<string, string>[]>(end_of_results, w)); 
         }
 
         public static Stream getTips(Stream stream)
@@ -387,7 +387,7 @@ namespace MellaNor
             DataRequested = Host + "/DwellingInfo=" + _dwellPriorityKLLoc + "/Featurestring=" + _featureString + "/GoalString=" + _psGoalString + "/TurnOffsString=" + _turnOffs + "/StartMonth=" + _startMonth + "/StartYear=" + _startYear + "/RequestedMonth=" + _requestedMonth + "/RequestedYear=" + _requestedYear ;
             string responseString = string.Empty;
             String DataReceived = string.Empty;
-            using (StreamReader responseStream = new StreamReader(WriteJson(new a<Dictionary<string, string>[]>(w)), Encoding.Default))
+            using (StreamReader responseStream = new StreamReader(WriteJson(new DataWrapper<Dictionary<string, string>[]>(w)), Encoding.Default))
             {
                 responseString = responseStream.ReadToEnd();
 
@@ -406,7 +406,7 @@ namespace MellaNor
             objSQLParam[4] = new SqlParameter("@DataRecived", SqlDbType.VarChar);
             objSQLParam[4].Value = DataReceived;
             SqlHelper.ExecuteNonQuery(Convert.ToString(ConfigurationManager.ConnectionStrings["ConnectionString"]), CommandType.StoredProcedure, "sp_WebserviceList", objSQLParam);
-            return WriteJson(new c<string, Dictionary<string, string>[]>(end_of_results, w));
+            return WriteJson(new EndOfResultsWrapper<string, Dictionary<string, string>[]>(end_of_results, w));
         }
 
 
@@ -535,7 +535,7 @@ namespace MellaNor
 
             string responseString = string.Empty;
             String DataReceived = string.Empty;
-            using (StreamReader responseStream = new StreamReader(WriteJson(new a<Dictionary<string, string>[]>(w)), Encoding.Default))
+            using (StreamReader responseStream = new StreamReader(WriteJson(new DataWrapper<Dictionary<string, string>[]>(w)), Encoding.Default))
             {
                 responseString = responseStream.ReadToEnd();
 
@@ -554,7 +554,7 @@ namespace MellaNor
             objSQLParam[4] = new SqlParameter("@DataRecived", SqlDbType.VarChar);
             objSQLParam[4].Value = DataReceived;
             SqlHelper.ExecuteNonQuery(Convert.ToString(ConfigurationManager.ConnectionStrings["ConnectionString"]), CommandType.StoredProcedure, "sp_WebserviceList", objSQLParam);
-            return WriteJson(new c<string, Dictionary<string, string>[]>(selected_result_counter, w));
+            return WriteJson(new EndOfResultsWrapper<string, Dictionary<string, string>[]>(selected_result_counter, w));
         }
 
         public static bool isInclude(string[] paramFeatureString, String paramExclusionFeatures)
@@ -727,7 +727,7 @@ namespace MellaNor
                     Initiallogindetails.Add("spon_change_time", "No Information");
                 }
             }
-           return  WriteJson(new a<Dictionary<string, string>>(Initiallogindetails));
+           return  WriteJson(new DataWrapper<Dictionary<string, string>>(Initiallogindetails));
 
         }
 
@@ -958,7 +958,7 @@ namespace MellaNor
 			{
 				ForgotPassworddetails.Add("forgotPassword", "No Information");
 			}
-            return WriteJson(new a<Dictionary<string, string>>(ForgotPassworddetails));
+            return WriteJson(new DataWrapper<Dictionary<string, string>>(ForgotPassworddetails));
         }
 
         public static Stream getApp_Forgot_Password(ForgotPasswordRequest forgotPasswordRequest)
@@ -1132,7 +1132,7 @@ namespace MellaNor
 				}
 
             }
-            return  WriteJson(new a<Dictionary<string, string>>(Initialsetup));
+            return  WriteJson(new DataWrapper<Dictionary<string, string>>(Initialsetup));
          }
 
         public static Stream getApp_Initial_Setup(SponsorData sponsorData)
@@ -1605,7 +1605,7 @@ namespace MellaNor
                     }
                 }
             }
-            return WriteJson(new a<Dictionary<string, string>>(CheckPromocode));
+            return WriteJson(new DataWrapper<Dictionary<string, string>>(CheckPromocode));
         }
 
         public static Stream getApp_Check_Promocode(CheckPromocodeRequest request)
@@ -1641,7 +1641,7 @@ namespace MellaNor
                 }
             }
 
-            return WriteJson(new a<Dictionary<string, string>>(CheckPromocode));
+            return WriteJson(new DataWrapper<Dictionary<string, string>>(CheckPromocode));
         }
         
         public static Stream getApp_PES_GetCountryStates()
@@ -1697,7 +1697,7 @@ namespace MellaNor
                     i++;
                 }
             }
-            return WriteJson(new a<Dictionary<string, string>>(CountryState));
+            return WriteJson(new DataWrapper<Dictionary<string, string>>(CountryState));
         }
         public static Stream getApp_PES_GetDwellingTypes()
         {
@@ -1728,7 +1728,7 @@ namespace MellaNor
                     i++;
                 }
             }
-            return WriteJson(new a<Dictionary<string, string>>(DwellingTypes));
+            return WriteJson(new DataWrapper<Dictionary<string, string>>(DwellingTypes));
         }
         public static Stream getApp_PES_GetFeaturesByDwellingCode(System.IO.Stream stream)
         {
@@ -1816,7 +1816,7 @@ namespace MellaNor
                     }
                 }
             }
-            return  WriteJson(new a<Dictionary<string, string>>(FeaturesByDwellingCode));
+            return  WriteJson(new DataWrapper<Dictionary<string, string>>(FeaturesByDwellingCode));
         }
 
         public static Stream getApp_PES_GetFeaturesByDwellingCode(GetFeaturesByDwellingTypeRequest request)
@@ -1900,7 +1900,7 @@ namespace MellaNor
                     }
                 }
             }
-            return WriteJson(new a<Dictionary<string, string>>(FeaturesByDwellingCode));
+            return WriteJson(new DataWrapper<Dictionary<string, string>>(FeaturesByDwellingCode));
         }
  
         public static Stream getApp_PES_GetKnowledgeLevelByUserIdHomeNumber(System.IO.Stream stream)
@@ -1954,7 +1954,7 @@ namespace MellaNor
                     }
                 }
             }
-            return  WriteJson(new a<Dictionary<string, string>>(KnowledgeLevelByUserIdHomeNumber));
+            return  WriteJson(new DataWrapper<Dictionary<string, string>>(KnowledgeLevelByUserIdHomeNumber));
         }
 
         public static Stream getApp_PES_GetKnowledgeLevelByUserIdHomeNumber(GetKLByUserIdHomeNumberRequest request)
@@ -2001,7 +2001,7 @@ namespace MellaNor
                     }
                 }
             }
-            return WriteJson(new a<Dictionary<string, string>>(KnowledgeLevelByUserIdHomeNumber));
+            return WriteJson(new DataWrapper<Dictionary<string, string>>(KnowledgeLevelByUserIdHomeNumber));
         }
 
         public static Stream getApp_PES_GetLocationByUserIdHomeNumber(GetKLByUserIdHomeNumberRequest request)
@@ -2081,7 +2081,7 @@ namespace MellaNor
 
                 }
             }
-            return WriteJson(new a<Dictionary<string, string>>(GetLocationByUserIdHomeNumber));
+            return WriteJson(new DataWrapper<Dictionary<string, string>>(GetLocationByUserIdHomeNumber));
         }
 
         public static Stream getApp_PES_GetPriorityLevelByUserIdHomeNumber(GetKLByUserIdHomeNumberRequest request)
@@ -2128,7 +2128,7 @@ namespace MellaNor
                     }
                 }
             }
-            return WriteJson(new a<Dictionary<string, string>>(PriorityByUserIdHomeNumber));
+            return WriteJson(new DataWrapper<Dictionary<string, string>>(PriorityByUserIdHomeNumber));
         }
         public static Stream getApp_PES_GetMonthlyAlertSettingsByUserIdHomeNumber(GetKLByUserIdHomeNumberRequest request)
         {
@@ -2213,7 +2213,7 @@ namespace MellaNor
                     }
                 }
             }
-            return WriteJson(new a<Dictionary<string, string>>(MonthlyAlertSettingsByUserIdHomeNumber));
+            return WriteJson(new DataWrapper<Dictionary<string, string>>(MonthlyAlertSettingsByUserIdHomeNumber));
         }
 
         public static Stream getApp_PES_GetGoalsByUserIdHomeNumber(GetKLByUserIdHomeNumberRequest request)
@@ -2260,7 +2260,7 @@ namespace MellaNor
                     }
                 }
             }
-            return WriteJson(new a<Dictionary<string, string>>(GoalsByUserIdHomeNumber));
+            return WriteJson(new DataWrapper<Dictionary<string, string>>(GoalsByUserIdHomeNumber));
         }
         public static Stream getApp_PES_GetUserHomes(GetUserHomeRequest request)
         {
@@ -2320,7 +2320,7 @@ namespace MellaNor
                     }
                 }
             }
-            return WriteJson(new a<Dictionary<string, string>>(PesGetUserHomes));
+            return WriteJson(new DataWrapper<Dictionary<string, string>>(PesGetUserHomes));
         }
 
         #region Private Methods

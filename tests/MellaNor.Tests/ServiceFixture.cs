@@ -61,7 +61,7 @@ namespace MellaNor.Tests
             return new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(text);
         }
 
-        /// <summary>The "Data" object of an answer wrapped in a&lt;T&gt;.</summary>
+        /// <summary>The "Data" object of an answer wrapped in DataWrapper&lt;T&gt;.</summary>
         public static Dictionary<string, object> Data(string text)
         {
             return (Dictionary<string, object>)Json(text)["Data"];

@@ -1,21 +1,21 @@
 namespace HomeCareLibrary.Core.JsonObjects
 {
     // JSON wrappers of the service's answers: JavaScriptSerializer writes their public properties.
-    public class a<T>
+    public class DataWrapper<T>
     {
-        public a(T data) { Data = data; }
+        public DataWrapper(T data) { Data = data; }
         public T Data { get; private set; }
     }
 
-    public class b<T>
+    public class ResultWrapper<T>
     {
-        public b(T result) { Result = result; }
+        public ResultWrapper(T result) { Result = result; }
         public T Result { get; private set; }
     }
 
-    public class c<T1, T2>
+    public class EndOfResultsWrapper<T1, T2>
     {
-        public c(T1 endOfResults, T2 data) { EndOfResults = endOfResults; Data = data; }
+        public EndOfResultsWrapper(T1 endOfResults, T2 data) { EndOfResults = endOfResults; Data = data; }
         public T1 EndOfResults { get; private set; }
         public T2 Data { get; private set; }
     }
