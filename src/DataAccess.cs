@@ -39,36 +39,36 @@ namespace MellaNor
                     i++;
                     if (drFeaturestring.Table.Columns.Contains("user_id") && drFeaturestring["user_id"].ToString() != "")
                     {
-                        Featurestring.Add(Convert.ToString("user_id") + i, drFeaturestring["user_id"].ToString());
+                        Featurestring.Add("user_id" + i, drFeaturestring["user_id"].ToString());
                     }
                     else
                     {
-                        Featurestring.Add(Convert.ToString("user_id") + i, "No Information");
+                        Featurestring.Add("user_id" + i, "No Information");
                     }
                     if (drFeaturestring.Table.Columns.Contains("home_number") && drFeaturestring["home_number"].ToString() != "")
                     {
-                        Featurestring.Add(Convert.ToString("home_number") + i, drFeaturestring["home_number"].ToString());
+                        Featurestring.Add("home_number" + i, drFeaturestring["home_number"].ToString());
                     }
                     else
                     {
-                        Featurestring.Add(Convert.ToString("home_number") + i, "No Information");
+                        Featurestring.Add("home_number" + i, "No Information");
                     }
 
                     if (drFeaturestring.Table.Columns.Contains("featurestring") && drFeaturestring["featurestring"].ToString() != "")
                     {
-                        Featurestring.Add(Convert.ToString("featurestring") + i, drFeaturestring["featurestring"].ToString().Replace("'", ""));
+                        Featurestring.Add("featurestring" + i, drFeaturestring["featurestring"].ToString().Replace("'", ""));
                     }
                     else
                     {
-                        Featurestring.Add(Convert.ToString("featurestring") + i, "No Information");
+                        Featurestring.Add("featurestring" + i, "No Information");
                     }
                     if (drFeaturestring.Table.Columns.Contains("dwelling_type") && drFeaturestring["dwelling_type"].ToString() != "")
                     {
-                        Featurestring.Add(Convert.ToString("dwelling_type") + i, drFeaturestring["dwelling_type"].ToString());
+                        Featurestring.Add("dwelling_type" + i, drFeaturestring["dwelling_type"].ToString());
                     }
                     else
                     {
-                        Featurestring.Add(Convert.ToString("dwelling_type") + i, "No Information");
+                        Featurestring.Add("dwelling_type" + i, "No Information");
                     }
                 }
             }
@@ -1656,43 +1656,43 @@ namespace MellaNor
                 {
                     if (dtCountryStaterow["country"] != null && dtCountryStaterow["country"].ToString() != "")
                     {
-                        CountryState.Add(Convert.ToString("country") + i, dtCountryStaterow["country"].ToString());
+                        CountryState.Add("country" + i, dtCountryStaterow["country"].ToString());
                     }
                     else
                     {
-                        CountryState.Add(Convert.ToString("country") + i, null);
+                        CountryState.Add("country" + i, null);
                     }
                     if (dtCountryStaterow["state_or_province_name"] != null && dtCountryStaterow["state_or_province_name"].ToString() != "")
                     {
-                        CountryState.Add(Convert.ToString("stateOrProvinceName") + i, dtCountryStaterow["state_or_province_name"].ToString());
+                        CountryState.Add("stateOrProvinceName" + i, dtCountryStaterow["state_or_province_name"].ToString());
                     }
                     else
                     {
-                        CountryState.Add(Convert.ToString("stateOrProvinceName") + i, null);
+                        CountryState.Add("stateOrProvinceName" + i, null);
                     }
                     if (dtCountryStaterow["state_province_code"] != null && dtCountryStaterow["state_province_code"].ToString() != "")
                     {
-                        CountryState.Add(Convert.ToString("stateProvinceCode") + i, dtCountryStaterow["state_province_code"].ToString());
+                        CountryState.Add("stateProvinceCode" + i, dtCountryStaterow["state_province_code"].ToString());
                     }
                     else
                     {
-                        CountryState.Add(Convert.ToString("stateProvinceCode") + i, null);
+                        CountryState.Add("stateProvinceCode" + i, null);
                     }
                     if (dtCountryStaterow["country_state_code"] != null && dtCountryStaterow["country_state_code"].ToString() != "")
                     {
-                        CountryState.Add(Convert.ToString("countryStateCode") + i, dtCountryStaterow["country_state_code"].ToString());
+                        CountryState.Add("countryStateCode" + i, dtCountryStaterow["country_state_code"].ToString());
                     }
                     else
                     {
-                        CountryState.Add(Convert.ToString("countryStateCode") + i, null);
+                        CountryState.Add("countryStateCode" + i, null);
                     }
                     if (dtCountryStaterow["country_name"] != null && dtCountryStaterow["country_name"].ToString() != "")
                     {
-                        CountryState.Add(Convert.ToString("countryName") + i, dtCountryStaterow["country_name"].ToString());
+                        CountryState.Add("countryName" + i, dtCountryStaterow["country_name"].ToString());
                     }
                     else
                     {
-                        CountryState.Add(Convert.ToString("countryName") + i, null);
+                        CountryState.Add("countryName" + i, null);
                     }
                     i++;
                 }
@@ -1711,19 +1711,19 @@ namespace MellaNor
                 {
                     if (dtDwellingTypesrow["dwelling_code"] != null && dtDwellingTypesrow["dwelling_code"].ToString() != "")
                     {
-                        DwellingTypes.Add(Convert.ToString("dwelling_code") + i, dtDwellingTypesrow["dwelling_code"].ToString());
+                        DwellingTypes.Add("dwelling_code" + i, dtDwellingTypesrow["dwelling_code"].ToString());
                     }
                     else
                     {
-                        DwellingTypes.Add(Convert.ToString("dwelling_code") + i, null);
+                        DwellingTypes.Add("dwelling_code" + i, null);
                     }
                     if (dtDwellingTypesrow["dwelling_type"] != null && dtDwellingTypesrow["dwelling_type"].ToString() != "")
                     {
-                        DwellingTypes.Add(Convert.ToString("dwelling_type") + i, dtDwellingTypesrow["dwelling_type"].ToString());
+                        DwellingTypes.Add("dwelling_type" + i, dtDwellingTypesrow["dwelling_type"].ToString());
                     }
                     else
                     {
-                        DwellingTypes.Add(Convert.ToString("dwelling_type") + i, null);
+                        DwellingTypes.Add("dwelling_type" + i, null);
                     }
                     i++;
                 }
@@ -1752,67 +1752,67 @@ namespace MellaNor
                     i++;
                     if (dtFeaturesByDwellingCoderow["dwelling_code"].ToString() != "")
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("dwelling_code") + i, dtFeaturesByDwellingCoderow["dwelling_code"].ToString());
+                        FeaturesByDwellingCode.Add("dwelling_code" + i, dtFeaturesByDwellingCoderow["dwelling_code"].ToString());
                     }
                     else
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("dwelling_code") + i, null);
+                        FeaturesByDwellingCode.Add("dwelling_code" + i, null);
                     }
                     if (dtFeaturesByDwellingCoderow["dwelling_type"].ToString() != "")
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("dwelling_type") + i, dtFeaturesByDwellingCoderow["dwelling_type"].ToString());
+                        FeaturesByDwellingCode.Add("dwelling_type" + i, dtFeaturesByDwellingCoderow["dwelling_type"].ToString());
                     }
                     else
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("dwelling_type") + i, null);
+                        FeaturesByDwellingCode.Add("dwelling_type" + i, null);
                     }
                     if (dtFeaturesByDwellingCoderow["categoryID"].ToString() != "")
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("categoryID") + i, dtFeaturesByDwellingCoderow["categoryID"].ToString());
+                        FeaturesByDwellingCode.Add("categoryID" + i, dtFeaturesByDwellingCoderow["categoryID"].ToString());
                     }
                     else
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("categoryID") + i, null);
+                        FeaturesByDwellingCode.Add("categoryID" + i, null);
                     }
                     if (dtFeaturesByDwellingCoderow["HomeCareLibrary_Category"].ToString() != "")
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("HomeCareLibrary_Category") + i, dtFeaturesByDwellingCoderow["HomeCareLibrary_Category"].ToString());
+                        FeaturesByDwellingCode.Add("HomeCareLibrary_Category" + i, dtFeaturesByDwellingCoderow["HomeCareLibrary_Category"].ToString());
                     }
                     else
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("HomeCareLibrary_Category") + i, null);
+                        FeaturesByDwellingCode.Add("HomeCareLibrary_Category" + i, null);
                     }
                     if (dtFeaturesByDwellingCoderow["feature_code"].ToString() != "")
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("feature_code") + i, dtFeaturesByDwellingCoderow["feature_code"].ToString());
+                        FeaturesByDwellingCode.Add("feature_code" + i, dtFeaturesByDwellingCoderow["feature_code"].ToString());
                     }
                     else
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("feature_code") + i, null);
+                        FeaturesByDwellingCode.Add("feature_code" + i, null);
                     }
                     if (dtFeaturesByDwellingCoderow["feature_name"].ToString() != "")
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("feature_name") + i, dtFeaturesByDwellingCoderow["feature_name"].ToString());
+                        FeaturesByDwellingCode.Add("feature_name" + i, dtFeaturesByDwellingCoderow["feature_name"].ToString());
                     }
                     else
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("feature_name") + i, null);
+                        FeaturesByDwellingCode.Add("feature_name" + i, null);
                     }
                     if (dtFeaturesByDwellingCoderow["feature_url"].ToString() != "")
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("feature_url") + i, dtFeaturesByDwellingCoderow["feature_url"].ToString());
+                        FeaturesByDwellingCode.Add("feature_url" + i, dtFeaturesByDwellingCoderow["feature_url"].ToString());
                     }
                     else
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("feature_url") + i, null);
+                        FeaturesByDwellingCode.Add("feature_url" + i, null);
                     }
                     if (dtFeaturesByDwellingCoderow["feature_description"].ToString() != "")
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("feature_description") + i, dtFeaturesByDwellingCoderow["feature_description"].ToString());
+                        FeaturesByDwellingCode.Add("feature_description" + i, dtFeaturesByDwellingCoderow["feature_description"].ToString());
                     }
                     else
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("feature_description") + i, null);
+                        FeaturesByDwellingCode.Add("feature_description" + i, null);
                     }
                 }
             }
@@ -1836,67 +1836,67 @@ namespace MellaNor
                     i++;
                     if (dtFeaturesByDwellingCoderow["dwelling_code"].ToString() != "")
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("dwelling_code") + i, dtFeaturesByDwellingCoderow["dwelling_code"].ToString());
+                        FeaturesByDwellingCode.Add("dwelling_code" + i, dtFeaturesByDwellingCoderow["dwelling_code"].ToString());
                     }
                     else
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("dwelling_code") + i, null);
+                        FeaturesByDwellingCode.Add("dwelling_code" + i, null);
                     }
                     if (dtFeaturesByDwellingCoderow["dwelling_type"].ToString() != "")
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("dwelling_type") + i, dtFeaturesByDwellingCoderow["dwelling_type"].ToString());
+                        FeaturesByDwellingCode.Add("dwelling_type" + i, dtFeaturesByDwellingCoderow["dwelling_type"].ToString());
                     }
                     else
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("dwelling_type") + i, null);
+                        FeaturesByDwellingCode.Add("dwelling_type" + i, null);
                     }
                     if (dtFeaturesByDwellingCoderow["categoryID"].ToString() != "")
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("categoryID") + i, dtFeaturesByDwellingCoderow["categoryID"].ToString());
+                        FeaturesByDwellingCode.Add("categoryID" + i, dtFeaturesByDwellingCoderow["categoryID"].ToString());
                     }
                     else
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("categoryID") + i, null);
+                        FeaturesByDwellingCode.Add("categoryID" + i, null);
                     }
                     if (dtFeaturesByDwellingCoderow["HomeCareLibrary_Category"].ToString() != "")
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("HomeCareLibrary_Category") + i, dtFeaturesByDwellingCoderow["HomeCareLibrary_Category"].ToString());
+                        FeaturesByDwellingCode.Add("HomeCareLibrary_Category" + i, dtFeaturesByDwellingCoderow["HomeCareLibrary_Category"].ToString());
                     }
                     else
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("HomeCareLibrary_Category") + i, null);
+                        FeaturesByDwellingCode.Add("HomeCareLibrary_Category" + i, null);
                     }
                     if (dtFeaturesByDwellingCoderow["feature_code"].ToString() != "")
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("feature_code") + i, dtFeaturesByDwellingCoderow["feature_code"].ToString());
+                        FeaturesByDwellingCode.Add("feature_code" + i, dtFeaturesByDwellingCoderow["feature_code"].ToString());
                     }
                     else
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("feature_code") + i, null);
+                        FeaturesByDwellingCode.Add("feature_code" + i, null);
                     }
                     if (dtFeaturesByDwellingCoderow["feature_name"].ToString() != "")
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("feature_name") + i, dtFeaturesByDwellingCoderow["feature_name"].ToString());
+                        FeaturesByDwellingCode.Add("feature_name" + i, dtFeaturesByDwellingCoderow["feature_name"].ToString());
                     }
                     else
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("feature_name") + i, null);
+                        FeaturesByDwellingCode.Add("feature_name" + i, null);
                     }
                     if (dtFeaturesByDwellingCoderow["feature_url"].ToString() != "")
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("feature_url") + i, dtFeaturesByDwellingCoderow["feature_url"].ToString());
+                        FeaturesByDwellingCode.Add("feature_url" + i, dtFeaturesByDwellingCoderow["feature_url"].ToString());
                     }
                     else
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("feature_url") + i, null);
+                        FeaturesByDwellingCode.Add("feature_url" + i, null);
                     }
                     if (dtFeaturesByDwellingCoderow["feature_description"].ToString() != "")
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("feature_description") + i, dtFeaturesByDwellingCoderow["feature_description"].ToString());
+                        FeaturesByDwellingCode.Add("feature_description" + i, dtFeaturesByDwellingCoderow["feature_description"].ToString());
                     }
                     else
                     {
-                        FeaturesByDwellingCode.Add(Convert.ToString("feature_description") + i, null);
+                        FeaturesByDwellingCode.Add("feature_description" + i, null);
                     }
                 }
             }
@@ -1930,27 +1930,27 @@ namespace MellaNor
                     i++;
                     if (dtKnowledgeLevelByUserIdHomeNumberrow["user_id"].ToString() != "")
                     {
-                        KnowledgeLevelByUserIdHomeNumber.Add(Convert.ToString("user_id") + i, dtKnowledgeLevelByUserIdHomeNumberrow["user_id"].ToString());
+                        KnowledgeLevelByUserIdHomeNumber.Add("user_id" + i, dtKnowledgeLevelByUserIdHomeNumberrow["user_id"].ToString());
                     }
                     else
                     {
-                        KnowledgeLevelByUserIdHomeNumber.Add(Convert.ToString("user_id") + i, "No Information");
+                        KnowledgeLevelByUserIdHomeNumber.Add("user_id" + i, "No Information");
                     }
                     if (dtKnowledgeLevelByUserIdHomeNumberrow["home_number"].ToString() != "")
                     {
-                        KnowledgeLevelByUserIdHomeNumber.Add(Convert.ToString("home_number") + i, dtKnowledgeLevelByUserIdHomeNumberrow["home_number"].ToString());
+                        KnowledgeLevelByUserIdHomeNumber.Add("home_number" + i, dtKnowledgeLevelByUserIdHomeNumberrow["home_number"].ToString());
                     }
                     else
                     {
-                        KnowledgeLevelByUserIdHomeNumber.Add(Convert.ToString("home_number") + i, "No Information");
+                        KnowledgeLevelByUserIdHomeNumber.Add("home_number" + i, "No Information");
                     }
                     if (dtKnowledgeLevelByUserIdHomeNumberrow["ps_knowledge_level"].ToString() != "")
                     {
-                        KnowledgeLevelByUserIdHomeNumber.Add(Convert.ToString("ps_knowledge_level") + i, dtKnowledgeLevelByUserIdHomeNumberrow["ps_knowledge_level"].ToString());
+                        KnowledgeLevelByUserIdHomeNumber.Add("ps_knowledge_level" + i, dtKnowledgeLevelByUserIdHomeNumberrow["ps_knowledge_level"].ToString());
                     }
                     else
                     {
-                        KnowledgeLevelByUserIdHomeNumber.Add(Convert.ToString("ps_knowledge_level") + i, "No Information");
+                        KnowledgeLevelByUserIdHomeNumber.Add("ps_knowledge_level" + i, "No Information");
                     }
                 }
             }
@@ -1977,27 +1977,27 @@ namespace MellaNor
                     i++;
                     if (dtKnowledgeLevelByUserIdHomeNumberrow["user_id"].ToString() != "")
                     {
-                        KnowledgeLevelByUserIdHomeNumber.Add(Convert.ToString("user_id") + i, dtKnowledgeLevelByUserIdHomeNumberrow["user_id"].ToString());
+                        KnowledgeLevelByUserIdHomeNumber.Add("user_id" + i, dtKnowledgeLevelByUserIdHomeNumberrow["user_id"].ToString());
                     }
                     else
                     {
-                        KnowledgeLevelByUserIdHomeNumber.Add(Convert.ToString("user_id") + i, "No Information");
+                        KnowledgeLevelByUserIdHomeNumber.Add("user_id" + i, "No Information");
                     }
                     if (dtKnowledgeLevelByUserIdHomeNumberrow["home_number"].ToString() != "")
                     {
-                        KnowledgeLevelByUserIdHomeNumber.Add(Convert.ToString("home_number") + i, dtKnowledgeLevelByUserIdHomeNumberrow["home_number"].ToString());
+                        KnowledgeLevelByUserIdHomeNumber.Add("home_number" + i, dtKnowledgeLevelByUserIdHomeNumberrow["home_number"].ToString());
                     }
                     else
                     {
-                        KnowledgeLevelByUserIdHomeNumber.Add(Convert.ToString("home_number") + i, "No Information");
+                        KnowledgeLevelByUserIdHomeNumber.Add("home_number" + i, "No Information");
                     }
                     if (dtKnowledgeLevelByUserIdHomeNumberrow["ps_knowledge_level"].ToString() != "")
                     {
-                        KnowledgeLevelByUserIdHomeNumber.Add(Convert.ToString("ps_knowledge_level") + i, dtKnowledgeLevelByUserIdHomeNumberrow["ps_knowledge_level"].ToString());
+                        KnowledgeLevelByUserIdHomeNumber.Add("ps_knowledge_level" + i, dtKnowledgeLevelByUserIdHomeNumberrow["ps_knowledge_level"].ToString());
                     }
                     else
                     {
-                        KnowledgeLevelByUserIdHomeNumber.Add(Convert.ToString("ps_knowledge_level") + i, "No Information");
+                        KnowledgeLevelByUserIdHomeNumber.Add("ps_knowledge_level" + i, "No Information");
                     }
                 }
             }
@@ -2024,59 +2024,59 @@ namespace MellaNor
                     i++;
                     if (dtGetLocationByUserIdHomeNumberrow["user_id"].ToString() != "")
                     {
-                        GetLocationByUserIdHomeNumber.Add(Convert.ToString("user_id") + i, dtGetLocationByUserIdHomeNumberrow["user_id"].ToString());
+                        GetLocationByUserIdHomeNumber.Add("user_id" + i, dtGetLocationByUserIdHomeNumberrow["user_id"].ToString());
                     }
                     else
                     {
-                        GetLocationByUserIdHomeNumber.Add(Convert.ToString("user_id") + i, "No Information");
+                        GetLocationByUserIdHomeNumber.Add("user_id" + i, "No Information");
                     }
                     if (dtGetLocationByUserIdHomeNumberrow["home_number"].ToString() != "")
                     {
-                        GetLocationByUserIdHomeNumber.Add(Convert.ToString("home_number") + i, dtGetLocationByUserIdHomeNumberrow["home_number"].ToString());
+                        GetLocationByUserIdHomeNumber.Add("home_number" + i, dtGetLocationByUserIdHomeNumberrow["home_number"].ToString());
                     }
                     else
                     {
-                        GetLocationByUserIdHomeNumber.Add(Convert.ToString("home_number") + i, "No Information");
+                        GetLocationByUserIdHomeNumber.Add("home_number" + i, "No Information");
                     }
                     if (dtGetLocationByUserIdHomeNumberrow["ps_country"].ToString() != "")
                     {
-                        GetLocationByUserIdHomeNumber.Add(Convert.ToString("ps_country") + i, dtGetLocationByUserIdHomeNumberrow["ps_country"].ToString());
+                        GetLocationByUserIdHomeNumber.Add("ps_country" + i, dtGetLocationByUserIdHomeNumberrow["ps_country"].ToString());
                     }
                     else
                     {
-                        GetLocationByUserIdHomeNumber.Add(Convert.ToString("ps_country") + i, "No Information");
+                        GetLocationByUserIdHomeNumber.Add("ps_country" + i, "No Information");
                     }
                     if (dtGetLocationByUserIdHomeNumberrow["ps_state_province"].ToString() != "")
                     {
-                        GetLocationByUserIdHomeNumber.Add(Convert.ToString("ps_state_province") + i, dtGetLocationByUserIdHomeNumberrow["ps_state_province"].ToString());
+                        GetLocationByUserIdHomeNumber.Add("ps_state_province" + i, dtGetLocationByUserIdHomeNumberrow["ps_state_province"].ToString());
                     }
                     else
                     {
-                        GetLocationByUserIdHomeNumber.Add(Convert.ToString("ps_state_province") + i, "No Information");
+                        GetLocationByUserIdHomeNumber.Add("ps_state_province" + i, "No Information");
                     }
                     if (dtGetLocationByUserIdHomeNumberrow["country"].ToString() != "")
                     {
-                        GetLocationByUserIdHomeNumber.Add(Convert.ToString("country") + i, dtGetLocationByUserIdHomeNumberrow["country"].ToString());
+                        GetLocationByUserIdHomeNumber.Add("country" + i, dtGetLocationByUserIdHomeNumberrow["country"].ToString());
                     }
                     else
                     {
-                        GetLocationByUserIdHomeNumber.Add(Convert.ToString("country") + i, "No Information");
+                        GetLocationByUserIdHomeNumber.Add("country" + i, "No Information");
                     }
                     if (dtGetLocationByUserIdHomeNumberrow["state_or_province_name"].ToString() != "")
                     {
-                        GetLocationByUserIdHomeNumber.Add(Convert.ToString("state_or_province_name") + i, dtGetLocationByUserIdHomeNumberrow["state_or_province_name"].ToString());
+                        GetLocationByUserIdHomeNumber.Add("state_or_province_name" + i, dtGetLocationByUserIdHomeNumberrow["state_or_province_name"].ToString());
                     }
                     else
                     {
-                        GetLocationByUserIdHomeNumber.Add(Convert.ToString("state_or_province_name") + i, "No Information");
+                        GetLocationByUserIdHomeNumber.Add("state_or_province_name" + i, "No Information");
                     }
                     if (dtGetLocationByUserIdHomeNumberrow["country_state_code"].ToString() != "")
                     {
-                        GetLocationByUserIdHomeNumber.Add(Convert.ToString("country_state_code") + i, dtGetLocationByUserIdHomeNumberrow["country_state_code"].ToString());
+                        GetLocationByUserIdHomeNumber.Add("country_state_code" + i, dtGetLocationByUserIdHomeNumberrow["country_state_code"].ToString());
                     }
                     else
                     {
-                        GetLocationByUserIdHomeNumber.Add(Convert.ToString("country_state_code") + i, "No Information");
+                        GetLocationByUserIdHomeNumber.Add("country_state_code" + i, "No Information");
                     }
 
                 }
@@ -2104,27 +2104,27 @@ namespace MellaNor
                     i++;
                     if (dtPriorityByUserIdHomeNumberrow["user_id"].ToString() != "")
                     {
-                        PriorityByUserIdHomeNumber.Add(Convert.ToString("user_id") + i, dtPriorityByUserIdHomeNumberrow["user_id"].ToString());
+                        PriorityByUserIdHomeNumber.Add("user_id" + i, dtPriorityByUserIdHomeNumberrow["user_id"].ToString());
                     }
                     else
                     {
-                        PriorityByUserIdHomeNumber.Add(Convert.ToString("user_id") + i, "No Information");
+                        PriorityByUserIdHomeNumber.Add("user_id" + i, "No Information");
                     }
                     if (dtPriorityByUserIdHomeNumberrow["home_number"].ToString() != "")
                     {
-                        PriorityByUserIdHomeNumber.Add(Convert.ToString("home_number") + i, dtPriorityByUserIdHomeNumberrow["home_number"].ToString());
+                        PriorityByUserIdHomeNumber.Add("home_number" + i, dtPriorityByUserIdHomeNumberrow["home_number"].ToString());
                     }
                     else
                     {
-                        PriorityByUserIdHomeNumber.Add(Convert.ToString("home_number") + i, "No Information");
+                        PriorityByUserIdHomeNumber.Add("home_number" + i, "No Information");
                     }
                     if (dtPriorityByUserIdHomeNumberrow["ps_priority"].ToString() != "")
                     {
-                        PriorityByUserIdHomeNumber.Add(Convert.ToString("ps_priority") + i, dtPriorityByUserIdHomeNumberrow["ps_priority"].ToString());
+                        PriorityByUserIdHomeNumber.Add("ps_priority" + i, dtPriorityByUserIdHomeNumberrow["ps_priority"].ToString());
                     }
                     else
                     {
-                        PriorityByUserIdHomeNumber.Add(Convert.ToString("ps_priority") + i, "No Information");
+                        PriorityByUserIdHomeNumber.Add("ps_priority" + i, "No Information");
                     }
                 }
             }
@@ -2149,67 +2149,67 @@ namespace MellaNor
                     i++;
                     if (dtMonthlyAlertSettingsByUserIdHomeNumberrow["user_id"].ToString() != "")
                     {
-                        MonthlyAlertSettingsByUserIdHomeNumber.Add(Convert.ToString("user_id") + i, dtMonthlyAlertSettingsByUserIdHomeNumberrow["user_id"].ToString());
+                        MonthlyAlertSettingsByUserIdHomeNumber.Add("user_id" + i, dtMonthlyAlertSettingsByUserIdHomeNumberrow["user_id"].ToString());
                     }
                     else
                     {
-                        MonthlyAlertSettingsByUserIdHomeNumber.Add(Convert.ToString("user_id") + i, "No Information");
+                        MonthlyAlertSettingsByUserIdHomeNumber.Add("user_id" + i, "No Information");
                     }
                     if (dtMonthlyAlertSettingsByUserIdHomeNumberrow["home_number"].ToString() != "")
                     {
-                        MonthlyAlertSettingsByUserIdHomeNumber.Add(Convert.ToString("home_number") + i, dtMonthlyAlertSettingsByUserIdHomeNumberrow["home_number"].ToString());
+                        MonthlyAlertSettingsByUserIdHomeNumber.Add("home_number" + i, dtMonthlyAlertSettingsByUserIdHomeNumberrow["home_number"].ToString());
                     }
                     else
                     {
-                        MonthlyAlertSettingsByUserIdHomeNumber.Add(Convert.ToString("home_number") + i, "No Information");
+                        MonthlyAlertSettingsByUserIdHomeNumber.Add("home_number" + i, "No Information");
                     }
                     if (dtMonthlyAlertSettingsByUserIdHomeNumberrow["web_mo_alert_email"].ToString() != "")
                     {
-                        MonthlyAlertSettingsByUserIdHomeNumber.Add(Convert.ToString("web_mo_alert_email") + i, dtMonthlyAlertSettingsByUserIdHomeNumberrow["web_mo_alert_email"].ToString());
+                        MonthlyAlertSettingsByUserIdHomeNumber.Add("web_mo_alert_email" + i, dtMonthlyAlertSettingsByUserIdHomeNumberrow["web_mo_alert_email"].ToString());
                     }
                     else
                     {
-                        MonthlyAlertSettingsByUserIdHomeNumber.Add(Convert.ToString("web_mo_alert_email") + i, "No Information");
+                        MonthlyAlertSettingsByUserIdHomeNumber.Add("web_mo_alert_email" + i, "No Information");
                     }
                     if (dtMonthlyAlertSettingsByUserIdHomeNumberrow["app_mo_alert_week"].ToString() != "")
                     {
-                        MonthlyAlertSettingsByUserIdHomeNumber.Add(Convert.ToString("app_mo_alert_week") + i, dtMonthlyAlertSettingsByUserIdHomeNumberrow["app_mo_alert_week"].ToString());
+                        MonthlyAlertSettingsByUserIdHomeNumber.Add("app_mo_alert_week" + i, dtMonthlyAlertSettingsByUserIdHomeNumberrow["app_mo_alert_week"].ToString());
                     }
                     else
                     {
-                        MonthlyAlertSettingsByUserIdHomeNumber.Add(Convert.ToString("app_mo_alert_week") + i, "No Information");
+                        MonthlyAlertSettingsByUserIdHomeNumber.Add("app_mo_alert_week" + i, "No Information");
                     }
                     if (dtMonthlyAlertSettingsByUserIdHomeNumberrow["app_mo_alert_day"].ToString() != "")
                     {
-                        MonthlyAlertSettingsByUserIdHomeNumber.Add(Convert.ToString("app_mo_alert_day") + i, dtMonthlyAlertSettingsByUserIdHomeNumberrow["app_mo_alert_day"].ToString());
+                        MonthlyAlertSettingsByUserIdHomeNumber.Add("app_mo_alert_day" + i, dtMonthlyAlertSettingsByUserIdHomeNumberrow["app_mo_alert_day"].ToString());
                     }
                     else
                     {
-                        MonthlyAlertSettingsByUserIdHomeNumber.Add(Convert.ToString("app_mo_alert_day") + i, "No Information");
+                        MonthlyAlertSettingsByUserIdHomeNumber.Add("app_mo_alert_day" + i, "No Information");
                     }
                     if (dtMonthlyAlertSettingsByUserIdHomeNumberrow["app_mo_alert_hour"].ToString() != "")
                     {
-                        MonthlyAlertSettingsByUserIdHomeNumber.Add(Convert.ToString("app_mo_alert_hour") + i, dtMonthlyAlertSettingsByUserIdHomeNumberrow["app_mo_alert_hour"].ToString());
+                        MonthlyAlertSettingsByUserIdHomeNumber.Add("app_mo_alert_hour" + i, dtMonthlyAlertSettingsByUserIdHomeNumberrow["app_mo_alert_hour"].ToString());
                     }
                     else
                     {
-                        MonthlyAlertSettingsByUserIdHomeNumber.Add(Convert.ToString("app_mo_alert_hour") + i, "No Information");
+                        MonthlyAlertSettingsByUserIdHomeNumber.Add("app_mo_alert_hour" + i, "No Information");
                     }
                     if (dtMonthlyAlertSettingsByUserIdHomeNumberrow["app_mo_alert_badge"].ToString() != "")
                     {
-                        MonthlyAlertSettingsByUserIdHomeNumber.Add(Convert.ToString("app_mo_alert_badge") + i, dtMonthlyAlertSettingsByUserIdHomeNumberrow["app_mo_alert_badge"].ToString());
+                        MonthlyAlertSettingsByUserIdHomeNumber.Add("app_mo_alert_badge" + i, dtMonthlyAlertSettingsByUserIdHomeNumberrow["app_mo_alert_badge"].ToString());
                     }
                     else
                     {
-                        MonthlyAlertSettingsByUserIdHomeNumber.Add(Convert.ToString("app_mo_alert_badge") + i, "No Information");
+                        MonthlyAlertSettingsByUserIdHomeNumber.Add("app_mo_alert_badge" + i, "No Information");
                     }
                     if (dtMonthlyAlertSettingsByUserIdHomeNumberrow["app_mo_alert_popup"].ToString() != "")
                     {
-                        MonthlyAlertSettingsByUserIdHomeNumber.Add(Convert.ToString("app_mo_alert_popup") + i, dtMonthlyAlertSettingsByUserIdHomeNumberrow["app_mo_alert_popup"].ToString());
+                        MonthlyAlertSettingsByUserIdHomeNumber.Add("app_mo_alert_popup" + i, dtMonthlyAlertSettingsByUserIdHomeNumberrow["app_mo_alert_popup"].ToString());
                     }
                     else
                     {
-                        MonthlyAlertSettingsByUserIdHomeNumber.Add(Convert.ToString("app_mo_alert_popup") + i, "No Information");
+                        MonthlyAlertSettingsByUserIdHomeNumber.Add("app_mo_alert_popup" + i, "No Information");
                     }
                 }
             }
@@ -2236,27 +2236,27 @@ namespace MellaNor
                     i++;
                     if (dtGoalsByUserIdHomeNumberrow["user_id"].ToString() != "")
                     {
-                        GoalsByUserIdHomeNumber.Add(Convert.ToString("user_id") + i, dtGoalsByUserIdHomeNumberrow["user_id"].ToString());
+                        GoalsByUserIdHomeNumber.Add("user_id" + i, dtGoalsByUserIdHomeNumberrow["user_id"].ToString());
                     }
                     else
                     {
-                        GoalsByUserIdHomeNumber.Add(Convert.ToString("user_id") + i, "No Information");
+                        GoalsByUserIdHomeNumber.Add("user_id" + i, "No Information");
                     }
                     if (dtGoalsByUserIdHomeNumberrow["home_number"].ToString() != "")
                     {
-                        GoalsByUserIdHomeNumber.Add(Convert.ToString("home_number") + i, dtGoalsByUserIdHomeNumberrow["home_number"].ToString());
+                        GoalsByUserIdHomeNumber.Add("home_number" + i, dtGoalsByUserIdHomeNumberrow["home_number"].ToString());
                     }
                     else
                     {
-                        GoalsByUserIdHomeNumber.Add(Convert.ToString("home_number") + i, "No Information");
+                        GoalsByUserIdHomeNumber.Add("home_number" + i, "No Information");
                     }
                     if (dtGoalsByUserIdHomeNumberrow["ps_goal_string"].ToString() != "")
                     {
-                        GoalsByUserIdHomeNumber.Add(Convert.ToString("ps_goal_string") + i, dtGoalsByUserIdHomeNumberrow["ps_goal_string"].ToString());
+                        GoalsByUserIdHomeNumber.Add("ps_goal_string" + i, dtGoalsByUserIdHomeNumberrow["ps_goal_string"].ToString());
                     }
                     else
                     {
-                        GoalsByUserIdHomeNumber.Add(Convert.ToString("ps_goal_string") + i, "No Information");
+                        GoalsByUserIdHomeNumber.Add("ps_goal_string" + i, "No Information");
                     }
                 }
             }
@@ -2280,43 +2280,43 @@ namespace MellaNor
                     i++;
                     if (drPesGetUserHomes["user_id"].ToString() != "")
                     {
-                        PesGetUserHomes.Add(Convert.ToString("user_id") + i, drPesGetUserHomes["user_id"].ToString());
+                        PesGetUserHomes.Add("user_id" + i, drPesGetUserHomes["user_id"].ToString());
                     }
                     else
                     {
-                        PesGetUserHomes.Add(Convert.ToString("user_id") + i, "No Information");
+                        PesGetUserHomes.Add("user_id" + i, "No Information");
                     }
                     if (drPesGetUserHomes["home_number"].ToString() != "")
                     {
-                        PesGetUserHomes.Add(Convert.ToString("home_number") + i, drPesGetUserHomes["home_number"].ToString());
+                        PesGetUserHomes.Add("home_number" + i, drPesGetUserHomes["home_number"].ToString());
                     }
                     else
                     {
-                        PesGetUserHomes.Add(Convert.ToString("home_number") + i, "No Information");
+                        PesGetUserHomes.Add("home_number" + i, "No Information");
                     }
                     if (drPesGetUserHomes["home_name"].ToString() != "")
                     {
-                        PesGetUserHomes.Add(Convert.ToString("home_name") + i, drPesGetUserHomes["home_name"].ToString());
+                        PesGetUserHomes.Add("home_name" + i, drPesGetUserHomes["home_name"].ToString());
                     }
                     else
                     {
-                        PesGetUserHomes.Add(Convert.ToString("home_name") + i, "No Information");
+                        PesGetUserHomes.Add("home_name" + i, "No Information");
                     }
                     if (drPesGetUserHomes["dwelling_type"].ToString() != "")
                     {
-                        PesGetUserHomes.Add(Convert.ToString("dwelling_type") + i, drPesGetUserHomes["dwelling_type"].ToString());
+                        PesGetUserHomes.Add("dwelling_type" + i, drPesGetUserHomes["dwelling_type"].ToString());
                     }
                     else
                     {
-                        PesGetUserHomes.Add(Convert.ToString("dwelling_type") + i, "No Information");
+                        PesGetUserHomes.Add("dwelling_type" + i, "No Information");
                     }
                     if (drPesGetUserHomes["dwelling_code"].ToString() != "")
                     {
-                        PesGetUserHomes.Add(Convert.ToString("dwelling_code") + i, drPesGetUserHomes["dwelling_code"].ToString());
+                        PesGetUserHomes.Add("dwelling_code" + i, drPesGetUserHomes["dwelling_code"].ToString());
                     }
                     else
                     {
-                        PesGetUserHomes.Add(Convert.ToString("dwelling_code") + i, "No Information");
+                        PesGetUserHomes.Add("dwelling_code" + i, "No Information");
                     }
                 }
             }
