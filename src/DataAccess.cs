@@ -121,7 +121,7 @@ namespace MellaNor
         {
             String[] working_string, Temp;
             int index;
-            String[] IDEA_SORT_BY = {"idea_code", "display_icon_code", "idea_title", "idea_content", "idea_timing", "idea_score", "idea_priority", "idea_type",
+            String[] IDEA_FIELDS = {"idea_code", "display_icon_code", "idea_title", "idea_content", "idea_timing", "idea_score", "idea_priority", "idea_type",
                                     "idea_benefit_content", "idea_energy_savings_score", "idea_energy_savings_content", "idea_cost_score", 
                                     "idea_more_info_link", "idea_knowledge_level","TGMS","benefits_str","idea_excluded_features"};
             int selected_result_counter = 7;
@@ -169,8 +169,8 @@ namespace MellaNor
             objSQLParam[7] = new SqlParameter("@requestedyear", SqlDbType.Int);
             objSQLParam[7].Value = _requestedYear;
             ds = SqlHelper.ExecuteDataset(Convert.ToString(ConfigurationManager.ConnectionStrings["ConnectionString"]), CommandType.StoredProcedure, "sp_Ideas", objSQLParam);
-            Dictionary<string, string>[] w;
-            w = new Dictionary<string, string>[selected_result_counter];
+            Dictionary<string, string>[] results;
+            results = new Dictionary<string, string>[selected_result_counter];
 
             if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count < selected_result_counter)
             {
@@ -184,9 +184,9 @@ namespace MellaNor
                     if (!includetargets)
                     {
                         index++;
-                        w[index] = new Dictionary<string, string>();
-                        for (int i = 0; i < IDEA_SORT_BY.Length; i++)
-                            w[index].Add(IDEA_SORT_BY[i], ds.Tables[0].Rows[j][IDEA_SORT_BY[i]].ToString());
+                        results[index] = new Dictionary<string, string>();
+                        for (int i = 0; i < IDEA_FIELDS.Length; i++)
+                            results[index].Add(IDEA_FIELDS[i], ds.Tables[0].Rows[j][IDEA_FIELDS[i]].ToString());
                     }
                 }
             }
@@ -206,9 +206,9 @@ namespace MellaNor
                             includetargets = isInclude(working_string[1].Split('='), featureString);
                         if (!includetargets)
                         {
-                            w[index] = new Dictionary<string, string>();
-                            for (int i = 0; i < IDEA_SORT_BY.Length; i++)
-                                w[index].Add(IDEA_SORT_BY[i], ds.Tables[0].Rows[j][IDEA_SORT_BY[i]].ToString());
+                            results[index] = new Dictionary<string, string>();
+                            for (int i = 0; i < IDEA_FIELDS.Length; i++)
+                                results[index].Add(IDEA_FIELDS[i], ds.Tables[0].Rows[j][IDEA_FIELDS[i]].ToString());
                             index++;
                             j++;// increment counters
                         }
@@ -219,9 +219,9 @@ namespace MellaNor
             }
             else if (ds.Tables[0].Rows.Count == 0)
             {
-                w = new Dictionary<string, string>[]{new Dictionary<string, string>()};
-                for (int i = 0; i < IDEA_SORT_BY.Length; i++)
-                    w[0].Add(IDEA_SORT_BY[i], "No Information");
+                results = new Dictionary<string, string>[]{new Dictionary<string, string>()};
+                for (int i = 0; i < IDEA_FIELDS.Length; i++)
+                    results[0].Add(IDEA_FIELDS[i], "No Information");
             }
 
             //Filling web service info
@@ -241,7 +241,7 @@ namespace MellaNor
 
             String responseString = string.Empty;
             String DataReceived = string.Empty;
-            using (StreamReader responseStream = new StreamReader(WriteJson(new DataWrapper<Dictionary<string, string>[]>(w)), Encoding.Default))
+            using (StreamReader responseStream = new StreamReader(WriteJson(new DataWrapper<Dictionary<string, string>[]>(results)), Encoding.Default))
             {
                 responseString = responseStream.ReadToEnd();
 
@@ -260,7 +260,7 @@ namespace MellaNor
             objSQLParam[4] = new SqlParameter("@DataRecived", SqlDbType.VarChar);
             objSQLParam[4].Value = DataReceived;
             SqlHelper.ExecuteNonQuery(Convert.ToString(ConfigurationManager.ConnectionStrings["ConnectionString"]), CommandType.StoredProcedure, "sp_WebserviceList", objSQLParam);
-            return WriteJson(new EndOfResultsWrapper<string, Dictionary<string, string>[]>(end_of_results, w)); 
+            return WriteJson(new EndOfResultsWrapper<string, Dictionary<string, string>[]>(end_of_results, results)); 
         }
 
         public static Stream getTips(Stream stream)
@@ -320,8 +320,8 @@ namespace MellaNor
             objSQLParam[7].Value = _requestedYear;
 
             ds = SqlHelper.ExecuteDataset(Convert.ToString(ConfigurationManager.ConnectionStrings["ConnectionString"]), CommandType.StoredProcedure, "sp_Tips", objSQLParam);
-            Dictionary<string, string>[] w;
-            w = new Dictionary<string, string>[selected_result_counter];
+            Dictionary<string, string>[] results;
+            results = new Dictionary<string, string>[selected_result_counter];
 
             if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count < selected_result_counter)
             {
@@ -335,9 +335,9 @@ namespace MellaNor
                     if (!includetargets)
                     {
                         counter = counter + 1;
-                        w[counter] = new Dictionary<string, string>();
+                        results[counter] = new Dictionary<string, string>();
                         for (int i = 0; i < MONTHLYTIPS_FIELDS.Length; i++)
-                            w[counter].Add(MONTHLYTIPS_FIELDS[i], ds.Tables[0].Rows[j][MONTHLYTIPS_FIELDS[i]].ToString());
+                            results[counter].Add(MONTHLYTIPS_FIELDS[i], ds.Tables[0].Rows[j][MONTHLYTIPS_FIELDS[i]].ToString());
                     }
                 }
             }
@@ -355,9 +355,9 @@ namespace MellaNor
                         includetargets = _featureString.Contains(featureString);
                     if (!includetargets)
                     {
-                        w[counter] = new Dictionary<string, string>();
+                        results[counter] = new Dictionary<string, string>();
                         for (int i = 0; i < MONTHLYTIPS_FIELDS.Length; i++)
-                            w[counter].Add(MONTHLYTIPS_FIELDS[i], ds.Tables[0].Rows[j][MONTHLYTIPS_FIELDS[i]].ToString().Trim());
+                            results[counter].Add(MONTHLYTIPS_FIELDS[i], ds.Tables[0].Rows[j][MONTHLYTIPS_FIELDS[i]].ToString().Trim());
                         counter = counter + 1;
                         j=j+1; //increment counters
                     }
@@ -370,9 +370,9 @@ namespace MellaNor
 
             else if (ds.Tables[0].Rows.Count == 0)
             {
-                w = new Dictionary<string, string>[]{new Dictionary<string, string>()};
+                results = new Dictionary<string, string>[]{new Dictionary<string, string>()};
                 for (int i = 0; i < MONTHLYTIPS_FIELDS.Length; i++)
-                    w[0].Add(MONTHLYTIPS_FIELDS[i], "No Information");
+                    results[0].Add(MONTHLYTIPS_FIELDS[i], "No Information");
             }
 
             //Filling Web servcie info
@@ -387,7 +387,7 @@ namespace MellaNor
             DataRequested = Host + "/DwellingInfo=" + _dwellPriorityKLLoc + "/Featurestring=" + _featureString + "/GoalString=" + _psGoalString + "/TurnOffsString=" + _turnOffs + "/StartMonth=" + _startMonth + "/StartYear=" + _startYear + "/RequestedMonth=" + _requestedMonth + "/RequestedYear=" + _requestedYear ;
             string responseString = string.Empty;
             String DataReceived = string.Empty;
-            using (StreamReader responseStream = new StreamReader(WriteJson(new DataWrapper<Dictionary<string, string>[]>(w)), Encoding.Default))
+            using (StreamReader responseStream = new StreamReader(WriteJson(new DataWrapper<Dictionary<string, string>[]>(results)), Encoding.Default))
             {
                 responseString = responseStream.ReadToEnd();
 
@@ -406,7 +406,7 @@ namespace MellaNor
             objSQLParam[4] = new SqlParameter("@DataRecived", SqlDbType.VarChar);
             objSQLParam[4].Value = DataReceived;
             SqlHelper.ExecuteNonQuery(Convert.ToString(ConfigurationManager.ConnectionStrings["ConnectionString"]), CommandType.StoredProcedure, "sp_WebserviceList", objSQLParam);
-            return WriteJson(new EndOfResultsWrapper<string, Dictionary<string, string>[]>(end_of_results, w));
+            return WriteJson(new EndOfResultsWrapper<string, Dictionary<string, string>[]>(end_of_results, results));
         }
 
 
@@ -416,7 +416,7 @@ namespace MellaNor
             String[] ROUTINETASK_FIELDS ={"task_code", "display_icon_code", "rc_task_title", "rc_task_content", "rc_rec_timing", "rc_priority", "rc_type", 
                                         "rc_benefit_content", "rc_energy_savings_score", "rc_energy_savings_content", "rc_cost_score", "rc_cost_content", 
                                         "rc_more_info_link", "rc_knowledge_level", "rc_cycle_timing", "rc_timing_months","TGMS","benefits_str"};
-            Dictionary<string, string>[] w;
+            Dictionary<string, string>[] results;
 
             StreamReader srd = new StreamReader(stream);
             String strResults = srd.ReadToEnd();
@@ -445,7 +445,7 @@ namespace MellaNor
             Temp = workingString[9].Split('=');
             String paramHomeNumber = Temp[1];
 
-            String selected_result_counter = "no";
+            String end_of_results = "no";
 
             DataSet ds = new DataSet();
             Boolean includetargets = false;
@@ -476,7 +476,7 @@ namespace MellaNor
 
             if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
             {
-                w = new Dictionary<string, string>[ds.Tables[0].Rows.Count];
+                results = new Dictionary<string, string>[ds.Tables[0].Rows.Count];
                 for (int j = 0; j < ds.Tables[0].Rows.Count; j++)
                 {
                     includetargets = false;
@@ -502,20 +502,20 @@ namespace MellaNor
                     }
                     if (!includetargets)
                     {
-                        w[counter] = new Dictionary<string, string>();
+                        results[counter] = new Dictionary<string, string>();
                         for (int i = 0; i < ROUTINETASK_FIELDS.Length; i++)
-                            w[counter].Add(ROUTINETASK_FIELDS[i], ds.Tables[0].Rows[j][ROUTINETASK_FIELDS[i]].ToString());
+                            results[counter].Add(ROUTINETASK_FIELDS[i], ds.Tables[0].Rows[j][ROUTINETASK_FIELDS[i]].ToString());
                         counter = counter + 1;
                     }
 
                 }
-                Array.Resize(ref w, counter); // no empty places for the excluded rows
+                Array.Resize(ref results, counter); // no empty places for the excluded rows
             }
             else
             {
-                w = new Dictionary<string, string>[]{new Dictionary<string, string>()};
+                results = new Dictionary<string, string>[]{new Dictionary<string, string>()};
                 for (int i = 0; i < ROUTINETASK_FIELDS.Length; i++)
-                    w[0].Add(ROUTINETASK_FIELDS[i], "No Information");
+                    results[0].Add(ROUTINETASK_FIELDS[i], "No Information");
             }
             //Filling the Web service Information
             string ShortHost = Convert.ToString(System.ServiceModel.OperationContext.Current.RequestContext.RequestMessage.Headers.To);
@@ -535,7 +535,7 @@ namespace MellaNor
 
             string responseString = string.Empty;
             String DataReceived = string.Empty;
-            using (StreamReader responseStream = new StreamReader(WriteJson(new DataWrapper<Dictionary<string, string>[]>(w)), Encoding.Default))
+            using (StreamReader responseStream = new StreamReader(WriteJson(new DataWrapper<Dictionary<string, string>[]>(results)), Encoding.Default))
             {
                 responseString = responseStream.ReadToEnd();
 
@@ -554,7 +554,7 @@ namespace MellaNor
             objSQLParam[4] = new SqlParameter("@DataRecived", SqlDbType.VarChar);
             objSQLParam[4].Value = DataReceived;
             SqlHelper.ExecuteNonQuery(Convert.ToString(ConfigurationManager.ConnectionStrings["ConnectionString"]), CommandType.StoredProcedure, "sp_WebserviceList", objSQLParam);
-            return WriteJson(new EndOfResultsWrapper<string, Dictionary<string, string>[]>(selected_result_counter, w));
+            return WriteJson(new EndOfResultsWrapper<string, Dictionary<string, string>[]>(end_of_results, results));
         }
 
         public static bool isInclude(string[] paramFeatureString, String paramExclusionFeatures)
