@@ -94,7 +94,6 @@ namespace MellaNor
                 DatRecv = "Fail";
             string DataRequested = Convert.ToString(System.ServiceModel.OperationContext.Current.RequestContext.RequestMessage.Headers.To);
             string ServicesName = "getFeedBack";
-            string DataRequest = DataRequested;
             string DataReceived = String.Empty;
             using (StreamReader responseStream = new StreamReader(WriteJson(new ResultWrapper<String>(DatRecv)), Encoding.Default))
             {
@@ -108,7 +107,7 @@ namespace MellaNor
             objSQLParam[1] = new SqlParameter("@WebServiceName", SqlDbType.VarChar);
             objSQLParam[1].Value = ServicesName;
             objSQLParam[2] = new SqlParameter("@DataRequested", SqlDbType.VarChar);
-            objSQLParam[2].Value = DataRequest;
+            objSQLParam[2].Value = DataRequested;
             objSQLParam[3] = new SqlParameter("@Result", SqlDbType.Int);
             objSQLParam[3].Direction = ParameterDirection.Output;
             objSQLParam[4] = new SqlParameter("@DataRecived", SqlDbType.VarChar);
@@ -520,18 +519,10 @@ namespace MellaNor
             //Filling the Web service Information
             string ShortHost = Convert.ToString(System.ServiceModel.OperationContext.Current.RequestContext.RequestMessage.Headers.To);
             string serviceName = "getRoutineTask";
-            String paramfeaturestring = _featureString;
-            String paramGoalstring = _psGoalString;
-            String paramTurnOffsstring = _turnOffs;
-            String paramStartMonth =   _startMonth;
-            String paramstartyear =  _startYear;
-            String paramRequestedMonth = _requestedMonth;
-            String paramRequestedyear = _requestedYear;
-            String paramUser_id = userID;
-            String DataRequested = ShortHost + "/DwellingInfo=" + _dwellPriorityKLLoc + "/Featurestring=" + paramfeaturestring + "/GoalString=" +
-                            paramGoalstring + "/TurnOffsString=" + paramTurnOffsstring + "/StartMonth=" +
-                            paramStartMonth + "/StartYear=" + paramstartyear + "/RequestedMonth=" + paramRequestedMonth + "/RequestedYear=" + paramRequestedyear
-                            + "/user_id=" + paramUser_id + "/home_number=" + paramHomeNumber;
+            String DataRequested = ShortHost + "/DwellingInfo=" + _dwellPriorityKLLoc + "/Featurestring=" + _featureString + "/GoalString=" +
+                            _psGoalString + "/TurnOffsString=" + _turnOffs + "/StartMonth=" +
+                            _startMonth + "/StartYear=" + _startYear + "/RequestedMonth=" + _requestedMonth + "/RequestedYear=" + _requestedYear
+                            + "/user_id=" + userID + "/home_number=" + paramHomeNumber;
 
             string responseString = string.Empty;
             String DataReceived = string.Empty;
@@ -559,7 +550,6 @@ namespace MellaNor
 
         public static bool isInclude(string[] paramFeatureString, String paramExclusionFeatures)
         {
-            string s="";
             bool includetargets = false;
             bool sub = false;
             int k = 0;
@@ -964,7 +954,6 @@ namespace MellaNor
         public static Stream getApp_Forgot_Password(ForgotPasswordRequest forgotPasswordRequest)
         {
             DataTable dtForgotPasswordDetails = new DataTable();
-            Dictionary<string, string> forgotPasswordDetails = new Dictionary<string, string>();
             SqlParameter[] objSQLParam = new SqlParameter[2];
             objSQLParam[0] = new SqlParameter("@paramUserName", SqlDbType.NVarChar);
             objSQLParam[0].Value = forgotPasswordRequest.UserName;
@@ -1002,7 +991,6 @@ namespace MellaNor
             paramAppMoAlertPopup = workingString[7].Split('=');
             paramKLName = workingString[8].Split('=');
             Dictionary<string, string> Initialsetup = new Dictionary<string, string>();
-            DataSet ds = new DataSet();
             SqlParameter[] objSQLParam = new SqlParameter[8];
             objSQLParam[0] = new SqlParameter("@paramUserName", SqlDbType.NVarChar);
             objSQLParam[0].Value = paramAppUserName[1];
@@ -1139,7 +1127,6 @@ namespace MellaNor
         {
             DataTable dtInitialSetup = new DataTable();
             Dictionary<string, object> initialSetup = new Dictionary<string, object>();
-            DataSet ds = new DataSet();
             SqlParameter[] objSQLParam = new SqlParameter[8];
             objSQLParam[0] = new SqlParameter("@paramUserName", SqlDbType.NVarChar);
             objSQLParam[0].Value = sponsorData.userName;
@@ -1162,7 +1149,6 @@ namespace MellaNor
             objSQLParam[7].Value = sponsorData.appMoAlertPopup;
             dtInitialSetup = SqlHelper.ExecuteDataset(Convert.ToString(ConfigurationManager.ConnectionStrings["ConnectionString"]), CommandType.StoredProcedure, "sp_App_Initial_Setup", objSQLParam).Tables[0];
             String strInitialSetup = string.Empty;
-            string strSponsor = string.Empty;
             foreach (DataRow drInitialsetup in dtInitialSetup.Rows)
             {
                 if (drInitialsetup.Table.Columns.Contains("initialsetup") && drInitialsetup["initialsetup"].ToString() != "")
